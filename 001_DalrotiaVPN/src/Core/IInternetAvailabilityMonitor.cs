@@ -1,0 +1,11 @@
+using System;
+
+namespace Dalrotia.VPN.Core
+{
+    public interface IInternetAvailabilityMonitor
+    {
+        bool IsInternetAvailable { get; }
+
+        event EventHandler InternetConnected;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dalrotia.VPN.Core
+{
+    public interface IUserNotificationCenter
+    {
+        void Show(UserNotification notification);
+    }
+}

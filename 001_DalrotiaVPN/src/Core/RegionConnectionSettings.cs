@@ -1,0 +1,7 @@
+namespace Dalrotia.VPN.Core
+{
+    public class RegionConnectionSettings
+    {
+        public string Host { get; set; }
+    }
+}

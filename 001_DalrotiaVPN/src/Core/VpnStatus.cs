@@ -1,0 +1,10 @@
+namespace Dalrotia.VPN.Core
+{
+    public enum VpnStatus
+    {
+        On,
+        Connecting,
+        Protected,
+        Disconnecting
+    }
+}
