@@ -34,7 +34,7 @@ namespace Dalrotia.VPN.Shared.OSX
             var baseUri = new Uri(settings.Get("vpn_api", ""));
             reachabilityMonitor = new NetworkReachability(baseUri.Host);
 
-            var currentState = IsInternetAvailable;
+            previousInternetState = IsInternetAvailable;
 
             reachabilityMonitor.SetNotification(OnChange);
             reachabilityMonitor.Schedule(CFRunLoop.Current, CFRunLoop.ModeDefault);

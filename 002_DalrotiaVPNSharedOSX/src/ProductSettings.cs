@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Dalrotia.VPN.Core;
@@ -63,7 +64,7 @@ namespace Dalrotia.VPN.Shared.OSX
                     return "zh-TW";
                 }
 
-                return nsLanguage.Substring(0, 2) + "-" + nsLanguage.Substring(0, 2).ToUpper();
+                return CultureInfo.CreateSpecificCulture(nsLanguage.Substring(0, 2)).Name;
             }
         }
 

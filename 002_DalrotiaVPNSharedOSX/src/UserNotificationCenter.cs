@@ -17,7 +17,7 @@ namespace Dalrotia.VPN.Shared.OSX
         {
             var notify = new NSUserNotification();
             notify.Title = notification.Title == null ? DiContainer.Resolve<IProductSettings>().ApplicationName : notification.Title;
-            notify.Identifier = System.Environment.TickCount.ToString();
+            notify.Identifier = System.Guid.NewGuid().ToString();
             notify.InformativeText = notification.Text;
             notify.SoundName = NSUserNotification.NSUserNotificationDefaultSoundName;
             notifications[notify.Identifier] = notification;

@@ -69,6 +69,8 @@ namespace Dalrotia.VPN.Tests
             await refreshed.Task.WaitAsync(TimeSpan.FromSeconds(10));
             Assert.NotEqual(first, expiring.AccessToken);
             expiring.Logout();
+            await Task.Delay(1500);
+            Assert.Equal("", expiring.AccessToken);
         }
 
         [Fact]

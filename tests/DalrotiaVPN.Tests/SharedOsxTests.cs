@@ -130,7 +130,8 @@ namespace Dalrotia.VPN.Tests
             var connected = new TaskCompletionSource();
             monitor.InternetConnected += (sender, args) => connected.TrySetResult();
             Assert.True(monitor.IsInternetAvailable);
-            await connected.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            await Task.Delay(1500);
+            Assert.False(connected.Task.IsCompleted);
 
             var settings = DiContainer.Resolve<ISettings>();
             settings.Set("vpn_api", "http://no-such-host.invalid/");

@@ -1,5 +1,6 @@
 using System;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using Dalrotia.VPN.Shared;
 using DiContainer;
@@ -13,6 +14,7 @@ namespace Dalrotia.VPN.Core
     public class OAuth : IOAuth
     {
         private readonly IVpnApiClient<JObject> apiClient;
+        private CancellationTokenSource refreshCancellation = new CancellationTokenSource();
 
         public OAuth() : this(new VpnApiClient<JObject>(DiContainer.Resolve<ISettings>(), new HttpClient(),
             $"{VpnSettings.OeApiUrl}oauth/token", "OAuth", null))
@@ -45,6 +47,9 @@ namespace Dalrotia.VPN.Core
 
         public void Clear()
         {
+            // Stops the pending refresh, so that it does not log the user back in.
+            refreshCancellation.Cancel();
+            refreshCancellation = new CancellationTokenSource();
             apiClient.Clear();
             AccessToken = string.Empty;
             // Raised on every call, even when the token was already empty.
@@ -81,18 +86,19 @@ namespace Dalrotia.VPN.Core
             // token applied twice schedules no second refresh.
             if (response["access_token"]?.ToString() != AccessToken)
             {
+                var cancellationToken = refreshCancellation.Token;
                 AccessToken = response["access_token"]?.ToString();
                 AccessTokenChanged?.Invoke(this, new Messaging.EventArgs<string>(AccessToken));
                 // Runs without being awaited so the caller is not blocked; errors go to CatchAll.
                 // Throws if "expires_in" is missing, since a null token cannot cast to int. An
                 // expires_in of 3600 waits 3,600,000 ms.
-                RefreshOnTtl((int) response["expires_in"], response["refresh_token"]?.ToString()).CatchAll();
+                RefreshOnTtl((int) response["expires_in"], response["refresh_token"]?.ToString(), cancellationToken).CatchAll();
             }
         }
 
-        private async Task RefreshOnTtl(int ttlSeconds, string refreshToken)
+        private async Task RefreshOnTtl(int ttlSeconds, string refreshToken, CancellationToken cancellationToken)
         {
-            await Task.Delay(ttlSeconds * 1000);
+            await Task.Delay(ttlSeconds * 1000, cancellationToken);
 
             await apiClient.Refresh($"?grant_type=refresh_token" + $"&client_id=YOUR_CLIENT_ID" +
                                     $"&refresh_token={refreshToken}");
