@@ -8,6 +8,7 @@ namespace Dalrotia.VPN
 {
     /// <summary>
     /// Hands out the instance registered for a contract, else one of the class exported for it.
+    /// The first lookup is kept, found or not, so a missing contract is not searched for again.
     /// </summary>
     public static class DiContainer
     {
@@ -31,11 +32,7 @@ namespace Dalrotia.VPN
                         .Where(assembly => !assembly.IsDynamic)
                         .SelectMany(assembly => assembly.GetTypes())
                         .FirstOrDefault(type => type.GetCustomAttribute<ExportAttribute>()?.ContractType == typeof(T));
-                    if (exported == null)
-                    {
-                        return null;
-                    }
-                    instance = Activator.CreateInstance(exported);
+                    instance = exported == null ? null : Activator.CreateInstance(exported);
                     instances[typeof(T)] = instance;
                 }
                 return (T) instance;

@@ -127,11 +127,11 @@ namespace Dalrotia.VPN.Tests
         public async Task InternetAvailabilityFollowsVpnApiHost()
         {
             var monitor = new InternetAvailabilityMonitor();
-            var connected = new TaskCompletionSource();
-            monitor.InternetConnected += (sender, args) => connected.TrySetResult();
+            var connected = false;
+            monitor.InternetConnected += (sender, args) => connected = true;
             Assert.True(monitor.IsInternetAvailable);
             await Task.Delay(1500);
-            Assert.False(connected.Task.IsCompleted);
+            Assert.False(connected);
 
             var settings = DiContainer.Resolve<ISettings>();
             settings.Set("vpn_api", "http://no-such-host.invalid/");
