@@ -29,7 +29,7 @@ namespace Dalrotia.VPN.Shared.OSX
             NSNotificationCenter.DefaultCenter.AddObserver(NEVpnConnection.StatusDidChangeNotification, OnVpnStateChange);
 
             NEVpnManager.SharedManager.LoadFromPreferences(
-                        obj =>
+                        loadError =>
                         {
                             isProfileEnabled = NEVpnManager.SharedManager.Enabled;
                         });
@@ -50,13 +50,13 @@ namespace Dalrotia.VPN.Shared.OSX
             else
             {
                 NEVpnManager.SharedManager.LoadFromPreferences(
-                    obj =>
+                    loadError =>
                     {
                         var ikev2Settings = NEVpnManager.SharedManager.ProtocolConfiguration as NEVpnProtocolIke2;
                         ikev2Settings.LocalIdentifier = user + ":" + password + "@phantom.vpn.example";
                         ikev2Settings.ServerAddress = connectionSettings.Host;
 
-                        NEVpnManager.SharedManager.SaveToPreferences(z =>
+                        NEVpnManager.SharedManager.SaveToPreferences(saveError =>
                         {
                             InitiateConnection();
                         });
@@ -69,7 +69,7 @@ namespace Dalrotia.VPN.Shared.OSX
             NEVpnManager.SharedManager.Connection.StopVpnTunnel();
         }
 
-        [Export("initiateConnection")]
+        [Export(InitiateConnectionSelectorName)]
         private void InitiateConnection()
         {
             NSError error;
@@ -78,9 +78,9 @@ namespace Dalrotia.VPN.Shared.OSX
             {
                 // Means that one of configuration properties are not valid. We need save configuration to fix it
                 NEVpnManager.SharedManager.LoadFromPreferences(
-                    obj =>
+                    loadError =>
                     {
-                        NEVpnManager.SharedManager.SaveToPreferences(z =>
+                        NEVpnManager.SharedManager.SaveToPreferences(saveError =>
                         {
                             if (!NEVpnManager.SharedManager.Connection.StartVpnTunnel(out error))
                             {
