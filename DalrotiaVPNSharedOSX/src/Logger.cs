@@ -22,10 +22,10 @@ namespace Dalrotia.VPN.Shared.OSX
             if (!Directory.Exists(appData))
                 return;
 
-            var memoryLogger = new DebugLogger();
+            var debugLogger = new DebugLogger();
 
             Log.Logger = new LoggerConfiguration()
-                            .WriteTo.Sink(memoryLogger)
+                            .WriteTo.Sink(debugLogger)
                             .WriteTo.RollingFile(Path.Combine(appData, logName), LogEventLevel.Debug,
                                 "{Timestamp} [{Level}] {Message}{NewLine}{Exception}",
                                 fileSizeLimitBytes: 1024 * 1024 * 2, retainedFileCountLimit: 4)

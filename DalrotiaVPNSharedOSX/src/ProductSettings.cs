@@ -34,14 +34,14 @@ namespace Dalrotia.VPN.Shared.OSX
 
                 // Apple uses languages in format which is not compatible with backend.
                 // This is our best effort that should cover backend's languages
-                string[] languageMap =
+                string[] backendLanguages =
                 {
                     "pt-BR",
                     "zh-CN",
                     "zh-TW",
                     "en-US"
                 };
-                if (languageMap.Contains(nsLanguage))
+                if (backendLanguages.Contains(nsLanguage))
                 {
                     return nsLanguage;
                 }

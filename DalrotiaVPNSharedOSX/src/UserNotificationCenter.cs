@@ -36,11 +36,11 @@ namespace Dalrotia.VPN.Shared.OSX
 
             public override void DidActivateNotification(NSUserNotificationCenter center, NSUserNotification userNotification)
             {
-                UserNotification going;
-                if (notificationCenter.notifications.TryGetValue(userNotification.Identifier, out going))
+                UserNotification notification;
+                if (notificationCenter.notifications.TryGetValue(userNotification.Identifier, out notification))
                 {
                     notificationCenter.notifications[userNotification.Identifier] = null;
-                    going.OnClick?.Invoke();
+                    notification.OnClick?.Invoke();
                 }
                 
                 NSUserNotificationCenter.DefaultUserNotificationCenter.RemoveDeliveredNotification(userNotification);
