@@ -24,8 +24,7 @@ namespace Dalrotia.VPN.Core
         {
             this.apiClient = apiClient;
             // Picks up token data the client already holds, without raising AccessTokenChanged.
-            var response = this.apiClient.Data;
-            AccessToken = response?["access_token"]?.ToString();
+            AccessToken = this.apiClient.Data?["access_token"]?.ToString();
 
             this.apiClient.DataChanged += OnDataChanged; 
         }
@@ -39,8 +38,8 @@ namespace Dalrotia.VPN.Core
             // An empty or null login code is ignored and no request is sent.
             if (!string.IsNullOrEmpty(token))
             {
-                await apiClient.Refresh($"?grant_type=authorization_code" +
-                                        $"&client_id=YOUR_CLIENT_ID" +
+                await apiClient.Refresh("?grant_type=authorization_code" +
+                                        "&client_id=YOUR_CLIENT_ID" +
                                         $"&code=lt-launcher-{token}");
             }
         }
@@ -63,14 +62,12 @@ namespace Dalrotia.VPN.Core
 
         public void ApplyTokenData(string tokenData)
         {
-            var response = JsonConvert.DeserializeObject<JObject>(tokenData);
-            HandleHttpResponse(response);
+            HandleHttpResponse(JsonConvert.DeserializeObject<JObject>(tokenData));
         }
 
         private void HandleHttpResponse()
         {
-            var response = apiClient.Data;
-            HandleHttpResponse(response);
+            HandleHttpResponse(apiClient.Data);
         }
 
         private void HandleHttpResponse(JObject response)
@@ -100,7 +97,7 @@ namespace Dalrotia.VPN.Core
         {
             await Task.Delay(ttlSeconds * 1000, cancellationToken);
 
-            await apiClient.Refresh($"?grant_type=refresh_token" + $"&client_id=YOUR_CLIENT_ID" +
+            await apiClient.Refresh("?grant_type=refresh_token" + "&client_id=YOUR_CLIENT_ID" +
                                     $"&refresh_token={refreshToken}");
             // Reads the refreshed data directly so the next timer starts even when DataChanged
             // does not fire.
