@@ -73,8 +73,7 @@ namespace Dalrotia.VPN.Shared.OSX
         private void InitiateConnection()
         {
             NSError error;
-            bool result = NEVpnManager.SharedManager.Connection.StartVpnTunnel(out error);
-            if (!result)
+            if (!NEVpnManager.SharedManager.Connection.StartVpnTunnel(out error))
             {
                 // Means that one of configuration properties are not valid. We need save configuration to fix it
                 NEVpnManager.SharedManager.LoadFromPreferences(
